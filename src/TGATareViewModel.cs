@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using System.Windows.Forms;
-using CalroVex.Ijw.ComponentModel;
 using CalroVex.InstrumentMercury;
 using CalroVex.InstrumentMercuryTypes.Statuses;
 using CalroVex.InstrumentSupport;

@@ -3,21 +3,16 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using CalroVex.InstrumentMercuryTga.Actions.Commands;
 using CalroVex.InstrumentMercuryTga.Nodes;
 using CalroVex.InstrumentMercuryTga.Nodes.Transducer;
 using CalroVex.InstrumentMercuryTypesTga.Actions.Commands.CORTEX;
 using CalroVex.InstrumentMercuryTypesTga.Actions.Commands.PCU.AutoSamplerAndFurnaceCommands;
 using CalroVex.InstrumentMercuryTypesTga.Actions.Commands.Transducer;
 using CalroVex.InstrumentSupport;
-using CalroVex.InstrumentSupport.Cards;
 using CalroVex.MercuryCommonApplicationService;
 using CalroVex.MercuryCommonNotificationService;
 using CalroVex.MercuryDeviceSupport;
-using CalroVex.MercuryTgaViewModels.Models;
-using CalroVex.MercuryTgaViewModels.Views;
 using CalroVex.PrismUtility;
-using CalroVex.TestServices.TGA;
 using CalroVex.SystemWindowsForms;
 
 namespace CalroVex.MercuryTgaViewModels.ViewModels

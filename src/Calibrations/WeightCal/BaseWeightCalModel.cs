@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
-using Prism.Mvvm;
 using CalroVex.InstrumentMercury;
 using CalroVex.InstrumentMercury.Nodes;
 using CalroVex.InstrumentMercuryTga.Nodes;
