@@ -1,0 +1,62 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using CalroVex.HostApplication;
+using Xunit;
+using Xunit.Sdk;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CalroVex.MercuryTgaViewModels.Tests
+{
+    /// <summary>
+    /// One host per test run, as in the program. Each test builds its view models on a fresh thread of
+    /// its own and pumps that thread's message loop, so no view model of an earlier test runs on it.
+    /// </summary>
+    internal static class Ui
+    {
+        public static readonly Host Host = Start();
+
+        public static void Run(Action test)
+        {
+            Exception failure = null;
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    test();
+                }
+                catch (Exception e)
+                {
+                    failure = e;
+                }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            if (!thread.Join(TimeSpan.FromMinutes(1)))
+            {
+                throw new XunitException("The test's thread did not finish");
+            }
+
+            if (failure != null)
+            {
+                ExceptionDispatchInfo.Capture(failure).Throw();
+            }
+        }
+
+        public static void PumpUntil(Func<bool> condition, string what, int timeoutMilliseconds = 10000)
+        {
+            if (!Host.PumpUntil(condition, timeoutMilliseconds))
+            {
+                throw new XunitException("Timed out waiting until " + what);
+            }
+        }
+
+        private static Host Start()
+        {
+            var host = Host.Start();
+            host.Instrument.StepMilliseconds = 30;
+            return host;
+        }
+    }
+}
