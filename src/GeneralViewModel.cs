@@ -424,12 +424,12 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
 
             switch (pcu.FurnacePositionState)
             {
-                case MercuryFurnacePositionState.IsClosed:
+                case MercuryFurnacePositionState.IsOpen:
 
                     furnaceState = Resources.Close;
                     Model.PCU.CloseFurnace((b) => { });
                     break;
-                case MercuryFurnacePositionState.IsOpen:
+                case MercuryFurnacePositionState.IsClosed:
 
                     furnaceState = Resources.Open;
                     Model.PCU.OpenFurnace((b) => { });
@@ -498,14 +498,14 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
             }
 
             // Closing is always allowed once the PCU is online and the instrument is not busy. The
-            // temperature limit below applies only to a furnace that is not closed.
-            if (Model.PCU.FurnacePositionState == MercuryFurnacePositionState.IsClosed)
+            // temperature limit below applies only to a furnace that is not open.
+            if (Model.PCU.FurnacePositionState == MercuryFurnacePositionState.IsOpen)
             {
                 return true;
             }
 
             // Furnaces other than IG1000 are blocked above a control temperature of 500. For
-            // example, at 501 an open furnace cannot be moved. IG1000 has no limit here.
+            // example, at 501 a closed furnace cannot be opened. IG1000 has no limit here.
             if (Model.PCU is ITGAPCU tgaPcu && tgaPcu.FurnaceType != TgaFurnaceTypes.IG1000 &&
                 Model.Cortex.CurrentControlTemperature > 500)
             {
@@ -539,11 +539,11 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
                     {
                         switch (pcu.FurnacePositionState)
                         {
-                            case MercuryFurnacePositionState.IsOpen:
+                            case MercuryFurnacePositionState.IsClosed:
                             {
                                 return Resources.OpenTheFurnace;
                             }
-                            case MercuryFurnacePositionState.IsClosed:
+                            case MercuryFurnacePositionState.IsOpen:
                             {
                                 return Resources.CloseTheFurnace;
                             }
@@ -645,11 +645,11 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
 
 
             var pcu = Model.PCU as ITGAPCU;
-            // For IG1000 and AirCoolSCEnabled furnaces, air cooling needs a closed furnace. The
+            // For IG1000 and AirCoolSCEnabled furnaces, air cooling needs an open furnace. The
             // cast assumes the PCU is an ITGAPCU, and otherwise this line throws.
             if (pcu.FurnaceType == TgaFurnaceTypes.IG1000 || pcu.FurnaceType == TgaFurnaceTypes.AirCoolSCEnabled)
             {
-                if (Model.PCU.FurnacePositionState != MercuryFurnacePositionState.IsClosed)
+                if (Model.PCU.FurnacePositionState != MercuryFurnacePositionState.IsOpen)
                 {
                     AirCoolState = Resources.FurnaceNotOpen;
                     return false;

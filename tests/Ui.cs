@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.ExceptionServices;
 using System.Threading;
+using System.Windows.Input;
 using CalroVex.HostApplication;
 using Xunit;
 using Xunit.Sdk;
@@ -42,6 +43,13 @@ namespace CalroVex.MercuryTgaViewModels.Tests
             {
                 ExceptionDispatchInfo.Capture(failure).Throw();
             }
+        }
+
+        /// <summary>Presses a command's button: it must be enabled.</summary>
+        public static void Press(ICommand command, object parameter = null)
+        {
+            Assert.True(command.CanExecute(parameter), "the button is enabled");
+            command.Execute(parameter);
         }
 
         public static void PumpUntil(Func<bool> condition, string what, int timeoutMilliseconds = 10000)
