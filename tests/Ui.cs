@@ -1,8 +1,10 @@
 using System;
 using System.Runtime.ExceptionServices;
 using System.Threading;
+using System.Windows.Forms;
 using System.Windows.Input;
 using CalroVex.HostApplication;
+using CalroVex.MercuryCommonViewModels.WinFormControlsFromDiscovery;
 using Xunit;
 using Xunit.Sdk;
 
@@ -51,6 +53,9 @@ namespace CalroVex.MercuryTgaViewModels.Tests
             Assert.True(command.CanExecute(parameter), "the button is enabled");
             command.Execute(parameter);
         }
+
+        /// <summary>Clicks the tray's centre button, as the user does.</summary>
+        public static void PressCentreButton(TrayControl tray) => ((Button)tray.Controls["CenterButton"]).PerformClick();
 
         public static void PumpUntil(Func<bool> condition, string what, int timeoutMilliseconds = 10000)
         {
