@@ -93,7 +93,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
                         OnTareSeqStateChanged();
                     }
 
-                    if (args.PropertyName == "PreWeighStatus")
+                    if (args.PropertyName == "PreWeighState")
                     {
                         var current = _transducerNode.PreWeigh.CurrentPanPreWeighing;
 
@@ -255,16 +255,12 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
             Dispatcher.BeginInvoke(
                 new Action(() =>
                 {
-                    //grab all the pans that are checked and update the IsSelected in the model accordingly
-                    foreach (var pan in TrayProgressControl.Tray.SelectedItems)
+                    //update the IsSelected in the model from the tray, for checked and unchecked pans alike
+                    foreach (var panItem in _transducerNode.PreWeigh.PreWeighPans)
                     {
-                        // Unlike the single-item handler, this only sets pans to selected and
-                        // never clears any.
-                        var panItem = _transducerNode.PreWeigh.PreWeighPans.FirstOrDefault(x => x.TrayNumber == pan + 1);
-                        if (panItem != null)
-                        {
-                            panItem.IsSelected = true;
-                        }
+                        // As in the single-item handler, every pan is rewritten, so unchecked pans
+                        // are cleared too; SelectedItems holds 0-based tray positions.
+                        panItem.IsSelected = TrayProgressControl.Tray.SelectedItems.Contains(panItem.TrayNumber - 1);
                     }
 
                     if (TrayProgressControl.Progress >= 100)
