@@ -302,7 +302,7 @@ namespace CalroVex.MercuryCommonCalibrationService
         public IMercuryCalibration InstrumentResponse { get; }
     }
 
-    /// <summary>A named choice of one calibration per kind, by GUID.</summary>
+    /// <summary>A choice of one calibration per kind, by GUID.</summary>
     public class CalibrationSet
     {
         public Dictionary<CalibrationTypes, Guid> Calibrations { get; } = new Dictionary<CalibrationTypes, Guid>();
