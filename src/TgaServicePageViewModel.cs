@@ -137,12 +137,11 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
                 (MagnetCalToSend as TGATransducerGetMagnetCalResponse).MagnetTemperatureFactor = (MagnetCalOnInstrument as TGATransducerGetMagnetCalResponse).MagnetTemperatureFactor;
             }
 
-            // This assignment shares the instrument's object instead of copying it, so edits to
-            // PanPunchCalibrationToSend also change PanPunchCalibrationOnInstrument until it is
-            // read again.
+            // The editable pan punch is a copy, as the DTA baseline is, so edits to
+            // PanPunchCalibrationToSend leave PanPunchCalibrationOnInstrument as read.
             if (PanPunchCalibrationOnInstrument != null)
             {
-                PanPunchCalibrationToSend = PanPunchCalibrationOnInstrument;
+                PanPunchCalibrationToSend = (MercuryResponse)PanPunchCalibrationOnInstrument.Clone();
             }
 
 
