@@ -379,6 +379,7 @@ _tgaCalibrationService.CurieVerifyCalIfFail = value;
                     {
                         ((SegmentType1) test.Procedure.Segments.OfType<IsoThermalSegment>().First()).Value =
                             _isoThermValue.ToString("n3");
+                        test.RecalculateTemplateParams.Execute(null);
                     }
                 }
 
@@ -390,6 +391,7 @@ _tgaCalibrationService.CurieVerifyCalIfFail = value;
                 {
                     ((SegmentType1) test.Procedure.Segments.OfType<IsoThermalSegment>().First()).Value =
                         _isoThermValue.ToString("n3");
+                    test.RecalculateTemplateParams.Execute(null);
                 }
             }
         }
