@@ -67,10 +67,10 @@ namespace CalroVex.MercuryTgaViewModels.Tests
             var panel = Ui.Host.Resolve<IAutoSamplerViewModel>();
             Assert.Equal(Resources.OpenTheFurnace, panel.FurnaceState);
             Ui.Press(panel.FurnaceCommand);
-            WaitForFurnace(MercuryFurnacePositionState.Open);
+            Ui.WaitForFurnace(MercuryFurnacePositionState.Open);
             Assert.Equal(Resources.CloseTheFurnace, panel.FurnaceState);
             Ui.Press(panel.FurnaceCommand);
-            WaitForFurnace(MercuryFurnacePositionState.Closed);
+            Ui.WaitForFurnace(MercuryFurnacePositionState.Closed);
         });
 
         [Fact]
@@ -105,8 +105,5 @@ namespace CalroVex.MercuryTgaViewModels.Tests
                 new[] { "Options page OptionsAutoSampler", "Tray configuration", "Tare page", "Preweigh page" },
                 Ui.Host.ApplicationService.Requests.Skip(Ui.Host.ApplicationService.Requests.Length - 4));
         });
-
-        private static void WaitForFurnace(MercuryFurnacePositionState position) =>
-            Ui.PumpUntil(() => Pcu.FurnacePositionState == position && !Cortex.InstrumentIsBusy, "the furnace is " + position);
     }
 }

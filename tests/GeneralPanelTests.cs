@@ -23,7 +23,7 @@ namespace CalroVex.MercuryTgaViewModels.Tests
             Ui.Press(panel.FurnaceCommand);
             Assert.Equal(MercuryMotionState.IsInDown, Pcu.FurnaceMotionState);
             Assert.Equal(Resources.FurnaceInMotion, panel.FurnaceState);
-            WaitForFurnace(MercuryFurnacePositionState.IsOpen);
+            Ui.WaitForFurnace(MercuryFurnacePositionState.IsOpen);
             Assert.Equal(Resources.CloseTheFurnace, panel.FurnaceState);
 
             Ui.Press(panel.FurnaceCommand);
@@ -33,9 +33,9 @@ namespace CalroVex.MercuryTgaViewModels.Tests
             Assert.Equal(Resources.OpenTheFurnace, panel.FurnaceState);
 
             Ui.Press(panel.FurnaceCommand);
-            WaitForFurnace(MercuryFurnacePositionState.IsOpen);
+            Ui.WaitForFurnace(MercuryFurnacePositionState.IsOpen);
             Ui.Press(panel.FurnaceCommand);
-            WaitForFurnace(MercuryFurnacePositionState.IsClosed);
+            Ui.WaitForFurnace(MercuryFurnacePositionState.IsClosed);
             Assert.Equal(Resources.OpenTheFurnace, panel.FurnaceState);
         });
 
@@ -57,10 +57,10 @@ namespace CalroVex.MercuryTgaViewModels.Tests
 
                 Cortex.CurrentControlTemperature = 25;
                 Ui.Press(panel.FurnaceCommand);
-                WaitForFurnace(MercuryFurnacePositionState.IsOpen);
+                Ui.WaitForFurnace(MercuryFurnacePositionState.IsOpen);
                 Cortex.CurrentControlTemperature = 501;
                 Ui.Press(panel.FurnaceCommand);
-                WaitForFurnace(MercuryFurnacePositionState.IsClosed);
+                Ui.WaitForFurnace(MercuryFurnacePositionState.IsClosed);
             }
             finally
             {
@@ -83,7 +83,7 @@ namespace CalroVex.MercuryTgaViewModels.Tests
             try
             {
                 Pcu.OpenFurnace(null);
-                WaitForFurnace(MercuryFurnacePositionState.IsOpen);
+                Ui.WaitForFurnace(MercuryFurnacePositionState.IsOpen);
                 instrument.StepMilliseconds = 60000;
                 Pcu.CloseFurnace(null);
                 instrument.GDM.IsOnline = false;
@@ -98,7 +98,7 @@ namespace CalroVex.MercuryTgaViewModels.Tests
 
                 instrument.StepMilliseconds = 30;
                 Pcu.OpenFurnace(null);
-                WaitForFurnace(MercuryFurnacePositionState.IsOpen);
+                Ui.WaitForFurnace(MercuryFurnacePositionState.IsOpen);
                 Assert.Equal(string.Format(Resources.TemperatureOverX, 1000), Reason());
                 Pcu.FurnaceType = TgaFurnaceTypes.Standard;
                 Cortex.CurrentTemperature = 600;
@@ -119,7 +119,7 @@ namespace CalroVex.MercuryTgaViewModels.Tests
                 Pcu.FurnaceType = TgaFurnaceTypes.Standard;
                 Cortex.CurrentTemperature = 25;
                 Pcu.CloseFurnace(null);
-                WaitForFurnace(MercuryFurnacePositionState.IsClosed);
+                Ui.WaitForFurnace(MercuryFurnacePositionState.IsClosed);
             }
         });
 
@@ -226,8 +226,5 @@ namespace CalroVex.MercuryTgaViewModels.Tests
                 Cortex.CurrentTemperature = 25;
             }
         });
-
-        private static void WaitForFurnace(MercuryFurnacePositionState position) =>
-            Ui.PumpUntil(() => Pcu.FurnacePositionState == position && !Cortex.InstrumentIsBusy, "the furnace is " + position);
     }
 }

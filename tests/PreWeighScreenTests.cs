@@ -22,7 +22,7 @@ namespace CalroVex.MercuryTgaViewModels.Tests
             Ui.PumpUntil(() => tray.ButtonState == TrayControl.StartButtonState.Start, "Start is offered");
             Assert.Equal(TimeSpan.FromSeconds(320), tray.TimeRemaining);
 
-            RunSlowly(() =>
+            Ui.RunSlowly(() =>
             {
                 Ui.PressCentreButton(tray);
                 Ui.PumpUntil(() => tray.CheckedItems == 0 && !PreWeigh.PreWeighPans.Any(pan => pan.IsSelected), "the run ends and the selection is cleared");
@@ -44,7 +44,7 @@ namespace CalroVex.MercuryTgaViewModels.Tests
             tray.Pans[2].Checked = true;
             Ui.PumpUntil(() => tray.ButtonState == TrayControl.StartButtonState.Start, "Start is offered");
 
-            RunSlowly(() =>
+            Ui.RunSlowly(() =>
             {
                 Ui.PressCentreButton(tray);
                 Ui.PumpUntil(() => tray.Pans[1].ActionState == PanState.Actionstate.Passed, "the second pan is weighed");
@@ -114,20 +114,6 @@ namespace CalroVex.MercuryTgaViewModels.Tests
         {
             PreWeigh.PreWeighPans.ForEach(pan => pan.IsSelected = false);
             return Ui.Host.Resolve<ITgaPreWeighViewModel>();
-        }
-
-        /// <summary>Lets the instrument's run last past the screen's one-second progress tick.</summary>
-        private static void RunSlowly(Action test)
-        {
-            Ui.Host.Instrument.StepMilliseconds = 400;
-            try
-            {
-                test();
-            }
-            finally
-            {
-                Ui.Host.Instrument.StepMilliseconds = 30;
-            }
         }
     }
 }

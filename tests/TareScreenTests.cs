@@ -24,7 +24,7 @@ namespace CalroVex.MercuryTgaViewModels.Tests
             Assert.Equal(TimeSpan.FromSeconds(320), tray.TimeRemaining);
             Assert.True(Transducer.TareItems[1].SelectForTare);
 
-            RunSlowly(() =>
+            Ui.RunSlowly(() =>
             {
                 Ui.PressCentreButton(tray);
                 Ui.PumpUntil(() => screen.TrayProgressControl.Progress >= 100, "the run is complete");
@@ -45,7 +45,7 @@ namespace CalroVex.MercuryTgaViewModels.Tests
             Ui.PumpUntil(() => tray.ButtonState == TrayControl.StartButtonState.StartTareEnabled, "Start is offered");
             Assert.All(Transducer.TareItems, item => Assert.True(item.SelectForTare));
 
-            RunSlowly(() =>
+            Ui.RunSlowly(() =>
             {
                 Ui.PressCentreButton(tray);
                 Ui.PumpUntil(() => Transducer.TareItems[0].TareState == MercuryTareState.Valid, "the first pan is tared");
@@ -66,7 +66,7 @@ namespace CalroVex.MercuryTgaViewModels.Tests
             Ui.PumpUntil(() => Transducer.TareItems[3].TareState == MercuryTareState.Valid && !Ui.Host.Instrument.Cortex.InstrumentIsBusy, "pan 4 is tared");
             var screen = Ui.Host.Resolve<ITGATareViewModel>();
 
-            RunSlowly(() =>
+            Ui.RunSlowly(() =>
             {
                 Transducer.TareSinglePan(5);
                 Assert.False(screen.ClearAllTareCommand.CanExecute(null));
@@ -107,20 +107,6 @@ namespace CalroVex.MercuryTgaViewModels.Tests
         {
             Transducer.ClearTares();
             Transducer.RefreshTareItems();
-        }
-
-        /// <summary>Lets the instrument's run last past the screen's one-second progress tick.</summary>
-        private static void RunSlowly(Action test)
-        {
-            Ui.Host.Instrument.StepMilliseconds = 400;
-            try
-            {
-                test();
-            }
-            finally
-            {
-                Ui.Host.Instrument.StepMilliseconds = 30;
-            }
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Windows.Input;
 using CalroVex.HostApplication;
+using CalroVex.InstrumentSupport;
 using CalroVex.MercuryCommonViewModels.WinFormControlsFromDiscovery;
 using Xunit;
 using Xunit.Sdk;
@@ -62,6 +63,23 @@ namespace CalroVex.MercuryTgaViewModels.Tests
             if (!Host.PumpUntil(condition, timeoutMilliseconds))
             {
                 throw new XunitException("Timed out waiting until " + what);
+            }
+        }
+
+        public static void WaitForFurnace(MercuryFurnacePositionState position) =>
+            PumpUntil(() => Host.Instrument.PCU.FurnacePositionState == position && !Host.Instrument.Cortex.InstrumentIsBusy, "the furnace is " + position);
+
+        /// <summary>Lets the instrument's runs last past a tray screen's one-second progress tick.</summary>
+        public static void RunSlowly(Action test)
+        {
+            Host.Instrument.StepMilliseconds = 400;
+            try
+            {
+                test();
+            }
+            finally
+            {
+                Host.Instrument.StepMilliseconds = 30;
             }
         }
 
