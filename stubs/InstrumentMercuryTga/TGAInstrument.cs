@@ -69,7 +69,7 @@ namespace CalroVex.InstrumentMercuryTga
 
         public MercuryProcedure GetProcedureOfType(MercuryProcedureType type, float upperLimit, float lowerLimit)
         {
-            var procedure = new MercuryProcedure { Type = type, UpperLimit = upperLimit, LowerLimit = lowerLimit };
+            var procedure = new MercuryProcedure { UpperLimit = upperLimit, LowerLimit = lowerLimit };
             var signals = new List<KeyValuePair<int, string>>
             {
                 new KeyValuePair<int, string>(1, "Time"),

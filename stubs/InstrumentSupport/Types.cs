@@ -120,7 +120,6 @@ namespace CalroVex.InstrumentSupport
     /// <summary>A procedure as the instrument describes it: its signals and segments between two limits.</summary>
     public class MercuryProcedure
     {
-        public MercuryProcedureType Type { get; set; }
         public float UpperLimit { get; set; }
         public float LowerLimit { get; set; }
         public KeyValuePair<int, string>[] Signals { get; set; }

@@ -13,13 +13,6 @@ namespace CalroVex.MercuryCommonViewModels.WinFormControlsFromDiscovery
 
     public class TrayCheckChangedArgs : EventArgs
     {
-        public TrayCheckChangedArgs(int index)
-        {
-            Index = index;
-        }
-
-        /// <summary>The 0-based position of the pan checked or unchecked.</summary>
-        public int Index { get; }
     }
 
     /// <summary>One pan of the tray: checked when selected for the next run.</summary>
@@ -83,12 +76,11 @@ namespace CalroVex.MercuryCommonViewModels.WinFormControlsFromDiscovery
             {
                 var angle = 2 * Math.PI * (number - 1) / 25;
                 var pan = new PanState(number) { Location = new Point(125 + (int)(110 * Math.Sin(angle)), 125 - (int)(110 * Math.Cos(angle))) };
-                var index = number - 1;
                 pan.CheckedChanged += (sender, args) =>
                 {
                     if (!pan.SettingState)
                     {
-                        ItemCheckStateChanged?.Invoke(this, new TrayCheckChangedArgs(index));
+                        ItemCheckStateChanged?.Invoke(this, new TrayCheckChangedArgs());
                     }
                 };
                 Pans.Add(pan);
