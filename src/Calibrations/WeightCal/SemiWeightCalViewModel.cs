@@ -130,8 +130,9 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels.Calibrations.WeightCal
 
         protected override void AssertCanExecuteChanges()
         {
-            // Re-evaluation goes through the Dispatcher because these calls can arrive off the UI
-            // thread.
+            // Start and Stop are re-evaluated by the base, then the two calibrate commands; each
+            // goes through the Dispatcher because these calls can arrive off the UI thread.
+            base.AssertCanExecuteChanges();
             CalibrateLowCommand.ReEvaluateCanExecutCommand(Dispatcher);
             CalibrateHighCommand.ReEvaluateCanExecutCommand(Dispatcher);
         }
