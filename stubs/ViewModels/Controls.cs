@@ -188,6 +188,10 @@ namespace CalroVex.MercuryCommonViewModels.WinFormControlsFromDiscovery
 
         public BalanceStates BalanceState { get => _balanceState; set { _balanceState = value; Display(); } }
 
+        // As on the .NET Framework, a control without a handle (e.g. disposed) needs no Invoke; Mono's
+        // answers true from other threads even then, and its Invoke throws.
+        public new bool InvokeRequired => IsHandleCreated && base.InvokeRequired;
+
         private void Display() => Text = $"{_weight:F3} mg  {_balanceState}";
     }
 }
