@@ -23,7 +23,7 @@ namespace CalroVex.MercuryTgaViewModels.Tests
             screen.VerifyAfterCheckBox = true;
             var logged = Ui.Host.Notifications.Lines.Length;
 
-            Press(StartOf(screen));
+            Ui.Press(StartOf(screen));
 
             Ui.PumpUntil(() => Transducer.CurrentCalibrationState == WeightCalibrationStates.Finish, "the run finishes");
             Assert.Equal("Complete", screen.LocalizedStatus);
@@ -40,7 +40,7 @@ namespace CalroVex.MercuryTgaViewModels.Tests
             screen.VerifyAfterCheckBox = true;
             var logged = Ui.Host.Notifications.Lines.Length;
 
-            Press(StartOf(screen));
+            Ui.Press(StartOf(screen));
 
             Ui.PumpUntil(() => Transducer.CurrentCalibrationState == WeightCalibrationStates.Failed, "the run fails");
             Assert.Equal("Weight calibration failed", screen.LocalizedStatus);
@@ -124,12 +124,6 @@ namespace CalroVex.MercuryTgaViewModels.Tests
 
         private static void PumpUntilLogged(int logged, string line) =>
             Ui.PumpUntil(() => Ui.Host.Notifications.Lines.Skip(logged).Contains(line), "logged: " + line);
-
-        private static void Press(ICommand command)
-        {
-            Assert.True(command.CanExecute(null));
-            command.Execute(null);
-        }
 
         /// <summary>
         /// Runs the test on its own thread, then puts back what it changed on the instrument and leaves the
