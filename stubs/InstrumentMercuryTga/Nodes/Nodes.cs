@@ -36,24 +36,10 @@ namespace CalroVex.InstrumentMercuryTga.Nodes
         void Reset(Action<bool> callback);
     }
 
-    /// <summary>What every node has: online state, active errors and change notification.</summary>
-    public abstract class TGANode : IMercuryNode
+    /// <summary>Instrument state that raises PropertyChanged, under the property's name, when it changes.</summary>
+    public abstract class TGAState : INotifyPropertyChanged
     {
-        private bool _isOnline = true;
-        private bool _hasActiveErrors;
-
-        protected TGANode(TGAInstrument instrument)
-        {
-            Instrument = instrument;
-        }
-
         public event PropertyChangedEventHandler PropertyChanged;
-
-        public bool IsOnline { get => _isOnline; set => Set(ref _isOnline, value); }
-
-        public bool HasActiveErrors { get => _hasActiveErrors; set => Set(ref _hasActiveErrors, value); }
-
-        internal TGAInstrument Instrument { get; }
 
         protected void Set<T>(ref T field, T value, [System.Runtime.CompilerServices.CallerMemberName] string name = null)
         {
@@ -73,6 +59,24 @@ namespace CalroVex.InstrumentMercuryTga.Nodes
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
             }
         }
+    }
+
+    /// <summary>What every node has: online state and active errors.</summary>
+    public abstract class TGANode : TGAState, IMercuryNode
+    {
+        private bool _isOnline = true;
+        private bool _hasActiveErrors;
+
+        protected TGANode(TGAInstrument instrument)
+        {
+            Instrument = instrument;
+        }
+
+        public bool IsOnline { get => _isOnline; set => Set(ref _isOnline, value); }
+
+        public bool HasActiveErrors { get => _hasActiveErrors; set => Set(ref _hasActiveErrors, value); }
+
+        internal TGAInstrument Instrument { get; }
     }
 
     public class TGACortexNode : TGANode, ITGACortexNode

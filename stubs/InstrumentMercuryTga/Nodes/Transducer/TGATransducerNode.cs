@@ -3,7 +3,6 @@
 // furnace hours. Runs advance one step every StepMilliseconds of the instrument.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using CalroVex.InstrumentMercury.Nodes;
 using CalroVex.InstrumentMercuryTypesTga.Actions.Commands.Transducer;
@@ -209,7 +208,7 @@ namespace CalroVex.InstrumentMercuryTga.Nodes.Transducer
     }
 
     /// <summary>The pre-weigh run: weighs each selected pan of the tray in turn.</summary>
-    public class TGAPreWeigh : INotifyPropertyChanged
+    public class TGAPreWeigh : TGAState
     {
         private readonly TGATransducerNode _transducer;
         private readonly Sequence _run = new Sequence();
@@ -222,8 +221,6 @@ namespace CalroVex.InstrumentMercuryTga.Nodes.Transducer
             _transducer = transducer;
             PreWeighPans = Enumerable.Range(1, TGATransducerNode.TrayPositions).Select(n => new TGAPreWeighPan(n)).ToList();
         }
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public List<TGAPreWeighPan> PreWeighPans { get; }
 
@@ -278,17 +275,6 @@ namespace CalroVex.InstrumentMercuryTga.Nodes.Transducer
             PreWeighState = PreWeightState.Idle;
             PreWeighActive = false;
             _transducer.Instrument.Cortex.SetProgress(MercuryProgressModeEnum.TestSequenceRunning, false);
-        }
-
-        private void Set<T>(ref T field, T value, string name)
-        {
-            if (EqualityComparer<T>.Default.Equals(field, value))
-            {
-                return;
-            }
-
-            field = value;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
         }
     }
 }

@@ -4,7 +4,6 @@
 // The manual calibration waits for the user to load the low, then the high weight.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using CalroVex.InstrumentMercury.Nodes;
 using CalroVex.InstrumentMercuryTypesTga.Actions.Commands.Transducer;
 using CalroVex.InstrumentMercuryTypesTga.Actions.Commands.Transducer.WeightCal;
@@ -31,7 +30,7 @@ namespace CalroVex.InstrumentMercuryTga.Nodes.Transducer
         public double ManualHighWeight { get; set; } = 1000;
     }
 
-    public class TGAWeightCal : INotifyPropertyChanged
+    public class TGAWeightCal : TGAState
     {
         private readonly TGATransducerNode _transducer;
         private readonly Sequence _run = new Sequence();
@@ -46,8 +45,6 @@ namespace CalroVex.InstrumentMercuryTga.Nodes.Transducer
         {
             _transducer = transducer;
         }
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public WeightCalibrationModes CurrentCalMode { get => _mode; private set => Set(ref _mode, value, nameof(CurrentCalMode)); }
 
@@ -202,16 +199,5 @@ namespace CalroVex.InstrumentMercuryTga.Nodes.Transducer
         }
 
         private void State(WeightCalibrationStates state) => _transducer.CurrentCalibrationState = state;
-
-        private void Set<T>(ref T field, T value, string name)
-        {
-            if (EqualityComparer<T>.Default.Equals(field, value))
-            {
-                return;
-            }
-
-            field = value;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
-        }
     }
 }
