@@ -38,7 +38,6 @@ namespace CalroVex.PrismUtility
             if (_threadDispatcher == null)
             {
                 _threadDispatcher = new Control();
-                _threadDispatcher.CreateControl();
                 var handle = _threadDispatcher.Handle;
             }
 
