@@ -277,7 +277,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
                     {
                         // remember last pan for deselect
                         if (_lastTaredPan == 0)
-                            // first tick
+                            // first tick of a run
                             _lastTaredPan = pan;
 
                         // When taring moves to the next pan, the previous one is deselected and
@@ -331,8 +331,9 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
 
                     TrayProgressControl.Refresh();
                     // Clearing the flag makes later ticks outside a run do nothing until a new run
-                    // ticks again.
+                    // ticks again; the next run's first tick starts with no pan remembered.
                     _tickedOnce = false;
+                    _lastTaredPan = 0;
                 }
 
             }));

@@ -19,18 +19,30 @@ namespace CalroVex.MercuryTgaViewModels.Tests
             var screen = Ui.Host.Resolve<ITGATareViewModel>();
             var tray = screen.TrayProgressControl.Tray;
             tray.Pans[0].Checked = true;
-            tray.Pans[1].Checked = true;
+            tray.Pans[2].Checked = true;
             Ui.PumpUntil(() => tray.ButtonState == TrayControl.StartButtonState.StartTareEnabled, "Start is offered");
             Assert.Equal(TimeSpan.FromSeconds(320), tray.TimeRemaining);
-            Assert.True(Transducer.TareItems[1].SelectForTare);
+            Assert.True(Transducer.TareItems[2].SelectForTare);
 
             Ui.RunSlowly(() =>
             {
+                // Each pan then outlasts the screen's one-second progress tick.
+                Ui.Host.Instrument.StepMilliseconds = 700;
                 Ui.PressCentreButton(tray);
                 Ui.PumpUntil(() => screen.TrayProgressControl.Progress >= 100, "the run is complete");
+
+                // A second run over the first run's last pan keeps it checked until it is tared.
+                tray.Pans[0].Checked = true;
+                tray.Pans[2].Checked = true;
+                Ui.PumpUntil(() => tray.ButtonState == TrayControl.StartButtonState.StartTareEnabled && screen.TrayProgressControl.Progress == 0, "Start is offered again");
+                Ui.PressCentreButton(tray);
+                Ui.PumpUntil(() => Transducer.CurrentSamplePanTaring.TrayLocation == 3 || !tray.Pans[2].Checked, "pan 3 is reached");
+                Assert.True(tray.Pans[2].Checked, "pan 3 is still checked");
+                Ui.PumpUntil(() => screen.TrayProgressControl.Progress >= 100, "the second run is complete");
             });
 
-            Assert.All(Transducer.TareItems.Take(2), item => Assert.Equal(MercuryTareState.Valid, item.TareState));
+            Assert.Equal(MercuryTareState.Valid, Transducer.TareItems[0].TareState);
+            Assert.Equal(MercuryTareState.Valid, Transducer.TareItems[2].TareState);
             Assert.Equal(0, tray.CheckedItems);
             Assert.False(Ui.Host.Instrument.Cortex.InstrumentIsBusy);
         });
