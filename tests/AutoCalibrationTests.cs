@@ -127,8 +127,8 @@ namespace CalroVex.MercuryTgaViewModels.Tests
         public void CommonTestChangeCopiesTheSampleDetailsToEveryTest() => RunCurie(curie =>
         {
             curie.VerifyAfterCalChecked = true;
-            curie.CommonTest.Operator = "Operator";
             curie.CommonTest.SampleName = "Sample";
+            curie.CommonTest.Operator = "Operator";
 
             Assert.All(Service.CurieCalTests.Concat(Service.CurieVerifyTests), test =>
             {

@@ -137,6 +137,11 @@ namespace CalroVex.MercuryTGATestService
         private TestProcedure _procedure;
         private bool _checkBox1;
         private string _sampleName;
+        private string _operator;
+        private string _project;
+        private string _comments;
+        private string _selectedPanType = "Platinum";
+        private float _verificationCriteriaTemperature;
 
         public TgaTest(IMercuryInstrument instrument, ITestTypeNames names)
         {
@@ -150,15 +155,15 @@ namespace CalroVex.MercuryTGATestService
         public int SamplePanNumber { get; set; }
         public bool UpdateTemplate { get; set; }
         public MercuryTestMode TestMode { get; set; }
-        public float VerificationCriteriaTemperature { get; set; }
+        public float VerificationCriteriaTemperature { get => _verificationCriteriaTemperature; set { _verificationCriteriaTemperature = value; Raise(nameof(VerificationCriteriaTemperature)); } }
         public float UpperLimit { get; set; } = 1000;
         public float LowerLimit { get; set; } = 25;
         public List<string> StandardList { get; } = new List<string> { "Alumel", "Nickel", "Perkalloy", "Iron" };
         public string ProcedureName { get; set; }
-        public string Operator { get; set; }
-        public string Project { get; set; }
-        public string Comments { get; set; }
-        public string SelectedPanType { get; set; } = "Platinum";
+        public string Operator { get => _operator; set { _operator = value; Raise(nameof(Operator)); } }
+        public string Project { get => _project; set { _project = value; Raise(nameof(Project)); } }
+        public string Comments { get => _comments; set { _comments = value; Raise(nameof(Comments)); } }
+        public string SelectedPanType { get => _selectedPanType; set { _selectedPanType = value; Raise(nameof(SelectedPanType)); } }
 
         /// <summary>Minutes the template takes: ramp from the lower to the upper limit, then the isotherm.</summary>
         public double TemplateMinutes { get; private set; }
