@@ -50,6 +50,8 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
             _signalsService = signalsService ?? throw new ArgumentNullException(nameof(signalsService));
             _testService = testService ?? throw new ArgumentNullException(nameof(testService));
             _unitsService = unitsService ?? throw new ArgumentNullException(nameof(unitsService));
+            // Seeded as in the autosampler panel; refreshed when the Cortex raises ProcedureRunStatus.
+            _procedureStatus = Model.Cortex.ProcedureRunStatus;
 
             _temperatureVariable = _signalsService.Factory.Create(
                 _applicationService.VariablesHandler,
@@ -118,8 +120,8 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
                     {
                         if (args.PropertyName == nameof(IMercuryCortex.ProcedureRunStatus))
                         {
-                            // The status is cached because CanFurnace decides, from whether any
-                            // status has arrived yet, if it checks anything at all.
+                            // The status is cached because CanFurnace checks nothing at all while
+                            // no status is known.
                             _procedureStatus = Model.Cortex.ProcedureRunStatus;
                             AssertCanExecuteChanges();
                         }
@@ -479,8 +481,8 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
             // CanFurnace also refreshes the furnace label. Every re-evaluation of the command
             // therefore updates FurnaceState too, and it does so before any early return.
             RaisePropertyChanged(nameof(FurnaceState));
-            // Until the first ProcedureRunStatus change has been seen, the furnace is always
-            // allowed, and no PCU, busy or temperature check runs.
+            // With no run status known, the furnace is allowed, and no PCU, busy or temperature
+            // check runs. The status is seeded at construction, so this holds only without one.
             if (!_procedureStatus.HasValue)
             {
                 return true;

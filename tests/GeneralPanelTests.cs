@@ -46,10 +46,7 @@ namespace CalroVex.MercuryTgaViewModels.Tests
             try
             {
                 Cortex.CurrentControlTemperature = 501;
-                Assert.True(panel.FurnaceCommand.CanExecute(null));
-                Cortex.ProcedureRunStatus = MercuryProcedureRunStatus.IsRunning;
-                Cortex.ProcedureRunStatus = MercuryProcedureRunStatus.IsRunningNot;
-                Ui.PumpUntil(() => !panel.FurnaceCommand.CanExecute(null), "a hot closed furnace cannot be opened");
+                Assert.False(panel.FurnaceCommand.CanExecute(null), "a hot closed furnace cannot be opened");
 
                 Pcu.FurnaceType = TgaFurnaceTypes.IG1000;
                 Assert.True(panel.FurnaceCommand.CanExecute(null));
