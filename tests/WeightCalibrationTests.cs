@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using CalroVex.InstrumentMercury.Nodes;
 using CalroVex.InstrumentMercuryTga.Nodes.Transducer;
+using CalroVex.InstrumentMercuryTypesTga.Actions.Commands.Transducer.WeightCal;
 using CalroVex.MercuryTgaViewModels.ViewModels.Calibrations.WeightCal;
 using Xunit;
 
@@ -97,9 +98,18 @@ namespace CalroVex.MercuryTgaViewModels.Tests
 
                 Ui.PumpUntil(() => reading.IsCompleted, "the instrument reads the weight");
                 Assert.Equal(weight, balance.Weight);
+
+                // During an automatic calibration the reading is shown with the empty pan's weight.
+                Transducer.WeightCal.StartWeightCal(WeightCalibrationModes.Cal);
+                Ui.PumpUntil(() => Transducer.CurrentCalibrationState == WeightCalibrationStates.Unload, "a fixture is weighed");
+                // The run then waits on its next pan, which reads no weight.
+                Ui.Host.Instrument.StepMilliseconds = 60000;
+                Ui.Host.Instrument.Cortex.CurrentWeightValue = 2.5;
+                Assert.Equal(2.5 + Transducer.WeightCal.AutoWeightParameters.AutoEmptyWeight, balance.Weight);
             }
             finally
             {
+                Ui.Host.Instrument.StepMilliseconds = 30;
                 balance.Dispose();
             }
         });

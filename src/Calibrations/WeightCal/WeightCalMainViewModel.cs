@@ -57,7 +57,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels.Calibrations.WeightCal
                             }
                           }));
                     else
-                    BalanceUiControl.Weight = Model.Cortex.CurrentWeightValue; 
+                    BalanceUiControl.Weight = Model.Cortex.CurrentWeightValue + ((_transducerNode.WeightCal.CurrentCalMode != WeightCalibrationModes.Manual) && (_transducerNode.CurrentCalibrationState != WeightCalibrationStates.Idle) ? _transducerNode.WeightCal.AutoWeightParameters.AutoEmptyWeight : 0); 
                 }
             };
 
