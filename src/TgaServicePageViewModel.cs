@@ -273,7 +273,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
                 _applicationService.PostTAMessageBox("Calibration Failed",
                     "Failed to apply Curie Cal",
                     MessageBoxButtons.OK,
-                    MessageBoxIcon.Information,
+                    MessageBoxIcon.Warning,
                                                     "Instrument set failed");
             }
 
@@ -478,9 +478,9 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
 
             Model.Cortex.Init();
 
-            // This is a direct cast followed by Clone with no null check, unlike the constructor,
-            // so an offline Cortex or a missing DtaBaseLine9 calibration throws here.
-            DtaCalOnInstrument = (TGACmdGetDtaCalibrationResponse)Model.Cortex.GetCalibration(CalibrationTypes.DtaBaseLine9).Clone();
+            // This is a direct cast of a clone, so a calibration of any other type throws here. An
+            // offline Cortex or a missing DtaBaseLine9 calibration leaves no instrument copy.
+            DtaCalOnInstrument = (TGACmdGetDtaCalibrationResponse)Model.Cortex.GetCalibration(CalibrationTypes.DtaBaseLine9)?.Clone();
         }
 
 

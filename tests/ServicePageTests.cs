@@ -133,6 +133,19 @@ namespace CalroVex.MercuryTgaViewModels.Tests
             Assert.Equal("Information: Success - Successfully sent the DTA values to the instrument", Ui.Host.ApplicationService.MessageBoxes.Last());
             Assert.NotEqual(before, page.DtaCalOnInstrument.GUID);
             Assert.Equal(page.DtaCalToSet.GUID, page.DtaCalOnInstrument.GUID);
+
+            Cortex.IsOnline = false;
+            try
+            {
+                Ui.Press(page.ApplyDtaCalibration);
+                Assert.Equal("Warning: Failed - Failed to send the DTA Baseline to the instrument", Ui.Host.ApplicationService.MessageBoxes.Last());
+                Assert.Null(page.DtaCalOnInstrument);
+            }
+            finally
+            {
+                Cortex.IsOnline = true;
+                Cortex.Init();
+            }
         });
 
         [Fact]
