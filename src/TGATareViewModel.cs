@@ -79,7 +79,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
                     SetTraySelection(statitem);
                     SetTrayControlPanState(statitem);
 
-                    TrayProgressControl.Refresh();
+                    Dispatcher.BeginInvoke((Action)(() => TrayProgressControl.Refresh()));
                 });
 
             Model.InstrumentService.PCU.PropertyChanged += PcuOnPropertyChanged;
@@ -95,24 +95,24 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
 
         private void CortexOnPropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
         {
-            Task.Factory.StartNew(() =>
+            Dispatcher.BeginInvoke((Action)(() =>
             {
                 if (propertyChangedEventArgs.PropertyName == "InstrumentIsBusy")
                 {
                     TrayProgressControl.Tray.InstrumentIsBusy = Model.InstrumentService.Cortex.InstrumentIsBusy;
                     UpdateButtonState();
                 }
-            });
+            }));
         }
 
         private void PcuOnPropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
         {
-            Task.Factory.StartNew(() =>
+            Dispatcher.BeginInvoke((Action)(() =>
             {
                 if (propertyChangedEventArgs.PropertyName == "IsOnline" ||
                     propertyChangedEventArgs.PropertyName == "HasActiveErrors")
                     UpdateButtonState();
-            });
+            }));
         }
 
         private void UpdateButtonState()
@@ -269,10 +269,10 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
 
                     TrayProgressControl.Tray.ButtonState = TrayControl.StartButtonState.StopTareEnabled;
 
-                    int pan = (int)Model.InstrumentService.Transducer.CurrentSamplePanTaring.TrayLocation;
+                    int pan = (int)(Model.InstrumentService.Transducer.CurrentSamplePanTaring?.TrayLocation ?? 0);
 
-                    // Zero means no pan is being tared right now. It is also the "nothing
-                    // remembered yet" value of _lastTaredPan.
+                    // Zero, or no pan reported, means no pan is being tared right now. It is also
+                    // the "nothing remembered yet" value of _lastTaredPan.
                     if (pan != 0)
                     {
                         // remember last pan for deselect

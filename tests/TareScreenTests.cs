@@ -17,6 +17,7 @@ namespace CalroVex.MercuryTgaViewModels.Tests
         {
             ClearTares();
             var screen = Ui.Host.Resolve<ITGATareViewModel>();
+            var fromOtherThreads = Ui.ChangesFromOtherThreads(screen.TrayProgressControl);
             var tray = screen.TrayProgressControl.Tray;
             tray.Pans[0].Checked = true;
             tray.Pans[2].Checked = true;
@@ -45,6 +46,7 @@ namespace CalroVex.MercuryTgaViewModels.Tests
             Assert.Equal(MercuryTareState.Valid, Transducer.TareItems[2].TareState);
             Assert.Equal(0, tray.CheckedItems);
             Assert.False(Ui.Host.Instrument.Cortex.InstrumentIsBusy);
+            Assert.Equal(0, fromOtherThreads());
         });
 
         [Fact]
@@ -93,14 +95,20 @@ namespace CalroVex.MercuryTgaViewModels.Tests
         public void CentreButtonStartsOnlyWithPansCheckedAndTheInstrumentAbleToTare() => Ui.Run(() =>
         {
             var screen = Ui.Host.Resolve<ITGATareViewModel>();
+            var fromOtherThreads = Ui.ChangesFromOtherThreads(screen.TrayProgressControl);
             var tray = screen.TrayProgressControl.Tray;
             Assert.Equal(TrayControl.StartButtonState.Disabled, tray.ButtonState);
 
             tray.Pans[6].Checked = true;
             Ui.PumpUntil(() => tray.ButtonState == TrayControl.StartButtonState.StartTareEnabled, "Start is offered");
-            Ui.Host.Instrument.IsConnected = false;
             try
             {
+                Ui.Host.Instrument.PCU.IsOnline = false;
+                Ui.PumpUntil(() => tray.ButtonState == TrayControl.StartButtonState.MoveToTareEnabled, "the button is disabled with the PCU offline");
+                Ui.Host.Instrument.PCU.IsOnline = true;
+                Ui.PumpUntil(() => tray.ButtonState == TrayControl.StartButtonState.StartTareEnabled, "Start is offered again");
+
+                Ui.Host.Instrument.IsConnected = false;
                 screen.VisibleChanged(true);
                 Ui.PumpUntil(() => tray.ButtonState == TrayControl.StartButtonState.MoveToTareEnabled, "the button is disabled");
                 Ui.PressCentreButton(tray);
@@ -108,11 +116,13 @@ namespace CalroVex.MercuryTgaViewModels.Tests
             }
             finally
             {
+                Ui.Host.Instrument.PCU.IsOnline = true;
                 Ui.Host.Instrument.IsConnected = true;
             }
 
             tray.Pans[6].Checked = false;
             Ui.PumpUntil(() => tray.ButtonState == TrayControl.StartButtonState.Disabled && !Transducer.TareItems[6].SelectForTare, "the button is disabled");
+            Assert.Equal(0, fromOtherThreads());
         });
 
         private static void ClearTares()

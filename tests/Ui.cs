@@ -66,6 +66,30 @@ namespace CalroVex.MercuryTgaViewModels.Tests
             }
         }
 
+        /// <summary>
+        /// Shows the tray as its view does, then counts the changes made to it (repaint, centre button,
+        /// pan checks) from a thread other than this one, which built it and alone may change it.
+        /// </summary>
+        public static Func<int> ChangesFromOtherThreads(ProgressTrayControl trayProgress)
+        {
+            var thread = Thread.CurrentThread;
+            var changes = 0;
+            EventHandler seen = (sender, args) =>
+            {
+                if (Thread.CurrentThread != thread)
+                {
+                    Interlocked.Increment(ref changes);
+                }
+            };
+            trayProgress.CreateControl();
+            trayProgress.Invalidated += (sender, args) => seen(sender, args);
+            var centre = trayProgress.Tray.Controls["CenterButton"];
+            centre.EnabledChanged += seen;
+            centre.TextChanged += seen;
+            trayProgress.Tray.Pans.ForEach(pan => pan.CheckedChanged += seen);
+            return () => changes;
+        }
+
         public static void WaitForFurnace(MercuryFurnacePositionState position) =>
             PumpUntil(() => Host.Instrument.PCU.FurnacePositionState == position && !Host.Instrument.Cortex.InstrumentIsBusy, "the furnace is " + position);
 
