@@ -84,9 +84,10 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
                 _notificationService = Resolve<INotificationService>();
                 _applicationService = Resolve<IApplicationService>();
 
-                // Handlers below run on the instrument's notification thread; pan indices use
-                // CurrentPanPreWeighing minus 1, because 0 means no pan is being weighed.
-                _transducerNode.PreWeigh.PropertyChanged += (sender, args) =>
+                // The instrument notifies on its own thread, so the handler below runs through the
+                // Dispatcher; pan indices use CurrentPanPreWeighing minus 1, because 0 means no pan
+                // is being weighed.
+                _transducerNode.PreWeigh.PropertyChanged += (sender, args) => Dispatcher.BeginInvoke(new Action(() =>
                 {
                     if (args.PropertyName == "PreWeighActive")
                     {
@@ -136,7 +137,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
                                 PanState.Actionstate.Testing;
                         }
                     }
-                };
+                }));
 
 
                 // If the screen opens while a run is active, the current pan is marked at once
@@ -157,15 +158,14 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
                     }
                 }
 
-                //Attach to property changed so we know to enabled/disable the Tray Control's button
-                ((System.ComponentModel.INotifyPropertyChanged)Model.InstrumentService.PCU).PropertyChanged += PcuOnPropertyChanged;
-                ((System.ComponentModel.INotifyPropertyChanged)Model.InstrumentService.Cortex).PropertyChanged += CortexOnPropertyChanged;
-            }
+                //Attach to property changed so we know to enabled/disable the Tray Control's button, through the Dispatcher as above
+                ((System.ComponentModel.INotifyPropertyChanged)Model.InstrumentService.PCU).PropertyChanged += (sender, args) => Dispatcher.BeginInvoke(new Action(() => PcuOnPropertyChanged(sender, args)));
+                ((System.ComponentModel.INotifyPropertyChanged)Model.InstrumentService.Cortex).PropertyChanged += (sender, args) => Dispatcher.BeginInvoke(new Action(() => CortexOnPropertyChanged(sender, args)));
 
-            // These run even when the instrument has no transducer of this kind, and then reach
-            // _transducerNode through the dispatcher or directly.
-            OnTareSeqStateChanged();
-            UpdateButtonState();
+                // Only with a transducer of this kind, which both of these read.
+                OnTareSeqStateChanged();
+                UpdateButtonState();
+            }
         }
 
         /// <summary>
@@ -434,7 +434,8 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
                 {
                     // If we are not connected to the MercuryIF program and we are not using the simulation mode we do not want to access the
                     // transducer node and try to get the Pre-Weigh pans. We will simply exit this function early and just go about our business
-                    if (!Model.InstrumentService.IsConnected && _applicationService.UserLevel != InstrumentSupport.ApplicationUserLevel.Simulation)
+                    // The same holds when the instrument has no transducer of this kind.
+                    if (_transducerNode == null || !Model.InstrumentService.IsConnected && _applicationService.UserLevel != InstrumentSupport.ApplicationUserLevel.Simulation)
                     {
                         return;
                     }

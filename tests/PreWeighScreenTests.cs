@@ -16,6 +16,7 @@ namespace CalroVex.MercuryTgaViewModels.Tests
         public void PreWeighsTheCheckedPansAndMarksThemPassed() => Ui.Run(() =>
         {
             var screen = OpenWithNothingSelected();
+            var fromOtherThreads = Ui.ChangesFromOtherThreads(screen.TrayProgressControl);
             var tray = screen.TrayProgressControl.Tray;
             tray.Pans[0].Checked = true;
             tray.Pans[1].Checked = true;
@@ -32,6 +33,7 @@ namespace CalroVex.MercuryTgaViewModels.Tests
             Assert.All(tray.Pans.Take(2), pan => Assert.Equal(PanState.Actionstate.Passed, pan.ActionState));
             Assert.Equal(PanState.Actionstate.Available, tray.Pans[2].ActionState);
             Assert.True(PreWeigh.PreWeighPans[1].Weight > 0);
+            Assert.Equal(0, fromOtherThreads());
         });
 
         [Fact]
