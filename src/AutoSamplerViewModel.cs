@@ -81,7 +81,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
             };
 
             // Null when the PCU is not a TGAPCUNode; the handlers below are then never attached,
-            // but the unload, reset and load actions still dereference this field.
+            // no pan reads as loaded, and the unload, reset and load actions stay disabled.
             _tgaAutoSampler = this.Model.PCU as TGAPCUNode;
 
             if (_tgaAutoSampler != null)
@@ -287,7 +287,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
 
         private bool CanReset(object arg)
         {
-            return !this._isResetting && BaseCanMoveAutosampler();
+            return !this._isResetting && this._tgaAutoSampler != null && BaseCanMoveAutosampler();
         }
 
         private void OnS(object arg)
@@ -313,7 +313,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
             }
 
             // if we don't have a sample to unload, return false.
-            if (this._tgaAutoSampler.SampleReturnLocation == 0)
+            if ((this._tgaAutoSampler?.SampleReturnLocation ?? 0) == 0)
             {
                 return false;
             }
@@ -346,7 +346,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
 
         private bool CanLoadSamplePanNumber(object arg)
         {
-            if (this._loadingSample)
+            if (this._loadingSample || this._tgaAutoSampler == null)
             {
                 return false;
             }
@@ -416,7 +416,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
         /// <summary>
         /// Pan currently loaded, taken from the sample return location; 0 means none.
         /// </summary>
-        public int SamplePanLoaded => this._tgaAutoSampler.SampleReturnLocation;
+        public int SamplePanLoaded => this._tgaAutoSampler?.SampleReturnLocation ?? 0;
         /// <summary>
         /// Label for the furnace button. While busy it shows furnace-in-motion during an operation
         /// check, otherwise the progress mode text; otherwise it shows the action the next press
@@ -495,7 +495,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
         /// Formatted with the invariant culture so the pan number is shown without local digit
         /// grouping.
         /// </summary>
-        public string UnloadSampleTooltip => string.Format(Resources.UnloadSamplePan, this._tgaAutoSampler.SampleReturnLocation.ToString(CultureInfo.InvariantCulture));
+        public string UnloadSampleTooltip => string.Format(Resources.UnloadSamplePan, (this._tgaAutoSampler?.SampleReturnLocation ?? 0).ToString(CultureInfo.InvariantCulture));
 
         private bool _isResetting;
         private bool _unloadingSample;
