@@ -280,24 +280,25 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels.Calibrations.WeightCal {
 	    }
 	    private void TransducerNodeOnPropertyChanged2(object sender, PropertyChangedEventArgs args)
         {
-            // The whole handler runs on a pool thread, not the thread that raised the event.
-            // AssertCanExecuteChanges passes Dispatcher so the command refresh happens on the UI
-            // thread.
+            // The whole handler runs on a pool thread, not the thread that raised the event, so the
+            // state is taken when the event is raised. AssertCanExecuteChanges passes Dispatcher
+            // so the command refresh happens on the UI thread.
+            var state = TransducerNode.CurrentCalibrationState;
             Task.Factory.StartNew(() => {
 				if ( args.PropertyName == "CurrentCalibrationState" ) {
 					AssertCanExecuteChanges();
 					RaisePropertyChanged("LocalizedStatus");
 
-					this.NotificationService.LogDebugMessage($"CurrentCalState status seen: Value = {TransducerNode.CurrentCalibrationState.ToString()}", thermalMessage: false);
+					this.NotificationService.LogDebugMessage($"CurrentCalState status seen: Value = {state.ToString()}", thermalMessage: false);
 
 					// _verifySeen records that a Verify state occurred during this run. On Failed
 					// or Finish in Verify mode, it decides between the range error message and the
 					// plain calibration message.
-					if ( TransducerNode.CurrentCalibrationState == WeightCalibrationStates.Verify ) {
+					if ( state == WeightCalibrationStates.Verify ) {
 						_verifySeen = true;
 					}
 
-					if ( TransducerNode.CurrentCalibrationState == WeightCalibrationStates.Failed ) {
+					if ( state == WeightCalibrationStates.Failed ) {
 						// The outcome work is queued as a separate task, so the mode and the
 						// results are read some time after the state change. The mode is therefore
 						// whatever it is at that moment.
@@ -332,7 +333,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels.Calibrations.WeightCal {
 						} );
 					}
 
-					if ( TransducerNode.CurrentCalibrationState == WeightCalibrationStates.Finish ) {
+					if ( state == WeightCalibrationStates.Finish ) {
 						Task.Factory.StartNew( () => {
 							if ( this.TransducerNode.WeightCal.CurrentCalMode == WeightCalibrationModes.Ranges ||
 								 this.TransducerNode.WeightCal.CurrentCalMode == WeightCalibrationModes.Cal ) {
