@@ -45,7 +45,7 @@ namespace CalroVex.MercuryTgaViewModels.Tests
                 panel.PanToFrontNumber = 7;
                 Ui.Press(panel.PanToFrontCommand);
                 Assert.All(movements, command => Assert.False(command.CanExecute(null)));
-                Ui.PumpUntil(() => Pcu.PanAtFront == 7 && reEvaluations >= 2, "pan 7 is at the front and the buttons re-evaluated");
+                Ui.PumpUntil(() => Pcu.PanAtFront == 7 && !Cortex.InstrumentIsBusy && reEvaluations >= 2, "pan 7 is at the front, the instrument idle and the buttons re-evaluated");
                 Assert.All(movements, command => Assert.True(command.CanExecute(null)));
             }
             finally
