@@ -44,8 +44,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels.Calibrations.WeightCal
                 {
                     // Cortex events can arrive on a worker thread; WinForms controls must be
                     // updated on the thread that created them.
-                    if (BalanceUiControl.InvokeRequired)
-                        BalanceUiControl.Invoke(new MethodInvoker(delegate {
+                    MethodInvoker showWeight = delegate {
                             // During a non-manual calibration that is not idle, the auto empty
                             // weight is added to the raw reading, so a raw 2.5 with an empty
                             // weight of 10 displays 12.5.
@@ -55,9 +54,11 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels.Calibrations.WeightCal
                             else {
                                 BalanceUiControl.Weight = Model.Cortex.CurrentWeightValue;
                             }
-                          }));
+                          };
+                    if (BalanceUiControl.InvokeRequired)
+                        BalanceUiControl.Invoke(showWeight);
                     else
-                    BalanceUiControl.Weight = Model.Cortex.CurrentWeightValue + ((_transducerNode.WeightCal.CurrentCalMode != WeightCalibrationModes.Manual) && (_transducerNode.CurrentCalibrationState != WeightCalibrationStates.Idle) ? _transducerNode.WeightCal.AutoWeightParameters.AutoEmptyWeight : 0); 
+                        showWeight();
                 }
             };
 
