@@ -313,7 +313,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
             }
 
             // if we don't have a sample to unload, return false.
-            if ((this._tgaAutoSampler?.SampleReturnLocation ?? 0) == 0)
+            if (this.SamplePanLoaded == 0)
             {
                 return false;
             }
@@ -495,7 +495,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
         /// Formatted with the invariant culture so the pan number is shown without local digit
         /// grouping.
         /// </summary>
-        public string UnloadSampleTooltip => string.Format(Resources.UnloadSamplePan, (this._tgaAutoSampler?.SampleReturnLocation ?? 0).ToString(CultureInfo.InvariantCulture));
+        public string UnloadSampleTooltip => string.Format(Resources.UnloadSamplePan, this.SamplePanLoaded.ToString(CultureInfo.InvariantCulture));
 
         private bool _isResetting;
         private bool _unloadingSample;
