@@ -32,7 +32,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
             _procedureStatus = this.Model.Cortex.ProcedureRunStatus;
 
             ResetCommand = new StrongDelegateCommand<object>(this.OnReset, this.CanReset);
-            SCommand = new StrongDelegateCommand<object>(this.OnS, this.CanS);
+            UnloadSampleCommand = new StrongDelegateCommand<object>(this.OnUnloadSample, this.CanUnloadSample);
             LoadSamplePanNumberCommand =
                 new StrongDelegateCommand<object>(this.OnLoadSamplePanNumber, this.CanLoadSamplePanNumber);
             FurnaceCommand = new StrongDelegateCommand<object>(this.OnFurnace, this.CanFurnace);
@@ -290,7 +290,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
             return !this._isResetting && this._tgaAutoSampler != null && BaseCanMoveAutosampler();
         }
 
-        private void OnS(object arg)
+        private void OnUnloadSample(object arg)
         {
             // Same guard pattern as Reset: the command stays disabled until the unload completes
             // and the callback clears the flag.
@@ -304,7 +304,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
             });
         }
 
-        private bool CanS(object arg)
+        private bool CanUnloadSample(object arg)
         {
             // if we are currently unloading a sample return false
             if (_unloadingSample)
@@ -396,7 +396,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
 
         public ICommand ResetCommand { get; private set; }
 
-        public ICommand SCommand { get; private set; }
+        public ICommand UnloadSampleCommand { get; private set; }
 
         public ICommand FurnaceCommand { get; private set; }
 
@@ -506,7 +506,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
         /// </summary>
         private void AssertCanExecuteChanges()
         {
-            StrongDelegateCommandHelper.ReEvaluateCanExecutCommand(this.SCommand, this.Dispatcher);
+            StrongDelegateCommandHelper.ReEvaluateCanExecutCommand(this.UnloadSampleCommand, this.Dispatcher);
             StrongDelegateCommandHelper.ReEvaluateCanExecutCommand(this.FurnaceCommand, this.Dispatcher);
             StrongDelegateCommandHelper.ReEvaluateCanExecutCommand(this.LoadSamplePanNumberCommand, this.Dispatcher);
             StrongDelegateCommandHelper.ReEvaluateCanExecutCommand(this.ResetCommand, this.Dispatcher);

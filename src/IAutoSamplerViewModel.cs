@@ -12,7 +12,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
     {
         ICommand ResetCommand { get; }
         ICommand FurnaceCommand { get; }
-        ICommand SCommand { get; }
+        ICommand UnloadSampleCommand { get; }
         ICommand SettingsCommand { get; }
 
         ICommand LoadSamplePanNumberCommand { get; }

@@ -17,7 +17,7 @@ namespace CalroVex.MercuryTgaViewModels.Tests
         public void LoadsAPanThenUnloadsIt() => Ui.Run(() =>
         {
             var panel = Ui.Host.Resolve<IAutoSamplerViewModel>();
-            Assert.False(panel.SCommand.CanExecute(null));
+            Assert.False(panel.UnloadSampleCommand.CanExecute(null));
 
             panel.LoadSamplePanNumber = 3;
             Ui.Press(panel.LoadSamplePanNumberCommand);
@@ -25,11 +25,11 @@ namespace CalroVex.MercuryTgaViewModels.Tests
             Ui.PumpUntil(() => panel.SamplePanLoaded == 3 && panel.LoadSamplePanNumberCommand.CanExecute(null), "pan 3 is loaded");
             Assert.Equal(string.Format(Resources.UnloadSamplePan, 3), panel.UnloadSampleTooltip);
 
-            Ui.Press(panel.SCommand);
-            Assert.False(panel.SCommand.CanExecute(null));
+            Ui.Press(panel.UnloadSampleCommand);
+            Assert.False(panel.UnloadSampleCommand.CanExecute(null));
             Ui.PumpUntil(() => panel.SamplePanLoaded == 0 && !Cortex.InstrumentIsBusy, "the pan is unloaded");
             Assert.Contains("Button: " + string.Format(Resources.UnloadSamplePan, 3), Ui.Host.Notifications.Lines);
-            Assert.False(panel.SCommand.CanExecute(null));
+            Assert.False(panel.UnloadSampleCommand.CanExecute(null));
         });
 
         [Fact]
