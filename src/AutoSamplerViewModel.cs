@@ -166,24 +166,24 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
         /// </summary>
         private void OnFurnace(object arg)
         {
-            string s = "";
+            string furnaceState = "";
             if (this.Model.PCU is ITGAPCU)
             {
                 switch ((this.Model.PCU as ITGAPCU).FurnacePositionState)
                 {
                     case MercuryFurnacePositionState.Open:
-                        s = Resources.Close;
+                        furnaceState = Resources.Close;
                         this.Model.PCU.CloseFurnace(b => { });
                         break;
                     case MercuryFurnacePositionState.Closed:
-                        s = Resources.Open;
+                        furnaceState = Resources.Open;
                         this.Model.PCU.OpenFurnace(b => { });
                         break;
                     case MercuryFurnacePositionState.InMotion:
                         switch ((this.Model.PCU as ITGAPCU).FurnaceMotionState)
                         {
                             case MercuryMotionState.Opening:
-                                s = Resources.stop;
+                                furnaceState = Resources.stop;
                                 // Remembered so a later press on the stopped furnace can pick the
                                 // opposite direction, and so FurnaceState shows the matching
                                 // label.
@@ -192,7 +192,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
                                 break;
 
                             case MercuryMotionState.Closing:
-                                s = Resources.stop;
+                                furnaceState = Resources.stop;
                                 _lastMotionState = MercuryMotionState.Closing;
                                 this.Model.PCU.StopMotion();
                                 break;
@@ -202,12 +202,12 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
                                 // before any stop was recorded, leads to opening.
                                 if (_lastMotionState == MercuryMotionState.Opening)
                                 {
-                                    s = Resources.Close;
+                                    furnaceState = Resources.Close;
                                     this.Model.PCU.CloseFurnace(b => { });
                                 }
                                 else
                                 {
-                                    s = Resources.Open;
+                                    furnaceState = Resources.Open;
                                     this.Model.PCU.OpenFurnace(b => { });
                                 }
                                 break;
@@ -216,7 +216,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
                 }
                 // Logged even when no case matched, in which case the message holds an empty
                 // target.
-                _notificationService.LogDebugButtonPressMessage($"Furnace toggled to: {s} from control panel general view");
+                _notificationService.LogDebugButtonPressMessage($"Furnace toggled to: {furnaceState} from control panel general view");
             }
         }
 

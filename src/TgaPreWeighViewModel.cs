@@ -142,18 +142,18 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
 
                 // If the screen opens while a run is active, the current pan is marked at once
                 // rather than waiting for the next change event.
-                var pan1 = _transducerNode.PreWeigh.CurrentPanPreWeighing;
+                var currentPan = _transducerNode.PreWeigh.CurrentPanPreWeighing;
                 //If we are already running then update the progress display.
                 if (_transducerNode.PreWeigh.PreWeighActive)
                 {
-                    if (pan1 != 0)
+                    if (currentPan != 0)
                     {
                         // The check keeps a pan that already shows Testing from being set again.
-                        if (TrayProgressControl.Tray.Pans[pan1 - 1].ActionState != PanState.Actionstate.Testing)
+                        if (TrayProgressControl.Tray.Pans[currentPan - 1].ActionState != PanState.Actionstate.Testing)
                         {
-                            TrayProgressControl.Tray.Pans[pan1 - 1].SelectedState = PanState.Selectedstate.Unselected;
+                            TrayProgressControl.Tray.Pans[currentPan - 1].SelectedState = PanState.Selectedstate.Unselected;
 
-                            TrayProgressControl.Tray.Pans[pan1 - 1].ActionState = PanState.Actionstate.Testing;
+                            TrayProgressControl.Tray.Pans[currentPan - 1].ActionState = PanState.Actionstate.Testing;
                         }
                     }
                 }

@@ -191,11 +191,11 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
                                                     // RoomTemperatureOnInstrument only changes when the
                                                     // command succeeds; a failed read keeps the previous
                                                     // value.
-                                                    var command = Model.SendCommand(new TGACmdGetRoomTemperatureCommand());
+                                                    var commandResult = Model.SendCommand(new TGACmdGetRoomTemperatureCommand());
                                                     
-                                                    if(command.Result == InstrumentCommandResult.Success)
+                                                    if(commandResult.Result == InstrumentCommandResult.Success)
                                                     {
-                                                        RoomTemperatureOnInstrument = command.Response as IMercuryCalibration;
+                                                        RoomTemperatureOnInstrument = commandResult.Response as IMercuryCalibration;
                                                     }
                                                 }
                                                  

@@ -218,7 +218,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels.Calibrations.WeightCal {
 			    // that only refreshes status and commands, which keeps each finish or failure from
 			    // being logged once per screen.
 			    if ( _count <= 1 ) {
-				    TransducerNode.PropertyChanged += TransducerNodeOnPropertyChanged2;
+				    TransducerNode.PropertyChanged += TransducerNodeOnPropertyChangedLoggingOutcome;
 			    }else
 				    TransducerNode.PropertyChanged += TransducerNodeOnPropertyChanged;//If an instance of this node already exists, we attach these changes here
 		    }
@@ -278,7 +278,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels.Calibrations.WeightCal {
 			    RaisePropertyChanged("LocalizedStatus");
 		    }
 	    }
-	    private void TransducerNodeOnPropertyChanged2(object sender, PropertyChangedEventArgs args)
+	    private void TransducerNodeOnPropertyChangedLoggingOutcome(object sender, PropertyChangedEventArgs args)
         {
             // The whole handler runs on a pool thread, not the thread that raised the event, so the
             // state is taken when the event is raised. AssertCanExecuteChanges passes Dispatcher
