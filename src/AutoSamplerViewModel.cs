@@ -169,7 +169,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
             string furnaceState = "";
             if (this.Model.PCU is ITGAPCU)
             {
-                switch ((this.Model.PCU as ITGAPCU).FurnacePositionState)
+                switch (this.Model.PCU.FurnacePositionState)
                 {
                     case MercuryFurnacePositionState.Open:
                         furnaceState = Resources.Close;
@@ -180,7 +180,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
                         this.Model.PCU.OpenFurnace(b => { });
                         break;
                     case MercuryFurnacePositionState.InMotion:
-                        switch ((this.Model.PCU as ITGAPCU).FurnaceMotionState)
+                        switch (this.Model.PCU.FurnaceMotionState)
                         {
                             case MercuryMotionState.Opening:
                                 furnaceState = Resources.stop;
@@ -434,14 +434,14 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
                 }
                 if (this.Model.PCU is ITGAPCU)
                 {
-                    switch ((this.Model.PCU as ITGAPCU).FurnacePositionState)
+                    switch (this.Model.PCU.FurnacePositionState)
                     {
                         case MercuryFurnacePositionState.Closed:
                             return Resources.OpenTheFurnace;
                         case MercuryFurnacePositionState.Open:
                             return Resources.CloseTheFurnace;
                         case MercuryFurnacePositionState.InMotion:
-                            switch ((this.Model.PCU as ITGAPCU).FurnaceMotionState)
+                            switch (this.Model.PCU.FurnaceMotionState)
                             {
                                 case MercuryMotionState.Opening:
                                     return Resources.StopTheFurnace;

@@ -159,8 +159,8 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
                 }
 
                 //Attach to property changed so we know to enabled/disable the Tray Control's button, through the Dispatcher as above
-                ((System.ComponentModel.INotifyPropertyChanged)Model.InstrumentService.PCU).PropertyChanged += (sender, args) => Dispatcher.BeginInvoke(new Action(() => PcuOnPropertyChanged(sender, args)));
-                ((System.ComponentModel.INotifyPropertyChanged)Model.InstrumentService.Cortex).PropertyChanged += (sender, args) => Dispatcher.BeginInvoke(new Action(() => CortexOnPropertyChanged(sender, args)));
+                Model.InstrumentService.PCU.PropertyChanged += (sender, args) => Dispatcher.BeginInvoke(new Action(() => PcuOnPropertyChanged(sender, args)));
+                Model.InstrumentService.Cortex.PropertyChanged += (sender, args) => Dispatcher.BeginInvoke(new Action(() => CortexOnPropertyChanged(sender, args)));
 
                 // Only with a transducer of this kind, which both of these read.
                 OnTareSeqStateChanged();

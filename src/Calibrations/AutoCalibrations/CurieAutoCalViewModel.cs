@@ -432,9 +432,9 @@ _tgaCalibrationService.CurieVerifyCalIfFail = value;
             }
 
             // if user has not selected anything default to last item
-            var templateTest = (ITest) (selectedItem != null
-                ? ((ITest) selectedItem.Clone())
-                : ((ITest) testList.Last().Clone()));
+            var templateTest = selectedItem != null
+                ? (ITest) selectedItem.Clone()
+                : (ITest) testList.Last().Clone();
 
             updatedList.Add(templateTest);
 

@@ -33,7 +33,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels.Calibrations.AutoCalibrations
                 tgaTest.UpdateTemplate = true;
 
                 // The service keeps a clone, so the local test object is not shared with it.
-                _calService.DtaTest = (ITest)((ITgaTest)tgaTest.Clone());
+                _calService.DtaTest = (ITgaTest)tgaTest.Clone();
             }
         }
         

@@ -29,9 +29,9 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels.Calibrations.WeightCal
    SchedulingService = Resolve<ISchedulingService>();
    // Pan numbers are limited to 1 to 25 with no decimals and are seeded from the instrument's
    // current locations.
-   AutoFixture1PanNumber = new ValidatableProperty(1, 25, (double)TransducerNode.WeightCal.AutoWeightParameters.AutoEmptyLocation, 0);
-   AutoFixture2PanNumber = new ValidatableProperty(1, 25, (double)TransducerNode.WeightCal.AutoWeightParameters.AutoLowLocation, 0);
-   AutoFixture3PanNumber = new ValidatableProperty(1, 25, (double)TransducerNode.WeightCal.AutoWeightParameters.AutoHighLocation, 0);
+   AutoFixture1PanNumber = new ValidatableProperty(1, 25, TransducerNode.WeightCal.AutoWeightParameters.AutoEmptyLocation, 0);
+   AutoFixture2PanNumber = new ValidatableProperty(1, 25, TransducerNode.WeightCal.AutoWeightParameters.AutoLowLocation, 0);
+   AutoFixture3PanNumber = new ValidatableProperty(1, 25, TransducerNode.WeightCal.AutoWeightParameters.AutoHighLocation, 0);
             // Weights are limited to 0 to 1500 with three decimals.
             AutoFixture1Weight = new ValidatableProperty(0, 1500, TransducerNode.WeightCal.AutoWeightParameters.AutoEmptyWeight, 3);
             AutoFixture2Weight = new ValidatableProperty(0, 1500, TransducerNode.WeightCal.AutoWeightParameters.AutoLowWeight, 3);
