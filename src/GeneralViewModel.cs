@@ -30,7 +30,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
         private ISignalsService _signalsService;
         private readonly IApplicationService _applicationService;
         private readonly IRegionManager _regionManager;
-        private readonly IMercuryVariable _mercuryVariable;
+        private readonly IMercuryVariable _flowRateVariable;
         private readonly IMercuryVariable _temperatureVariable;
         private ITestService _testService;
         private IUnitsService _unitsService;
@@ -57,7 +57,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
                 _applicationService.VariablesHandler,
                 VariableConstants.Temperature);
 
-            _mercuryVariable = _signalsService.Factory.Create(
+            _flowRateVariable = _signalsService.Factory.Create(
                 _applicationService.VariablesHandler,
                 ThermalVariableConstants.mLPerMinOnly);
 
@@ -404,7 +404,7 @@ namespace CalroVex.MercuryTgaViewModels.ViewModels
 
         private MercuryMotionState _lastMotionState;
 
-        public string FlowRateUnits => _unitsService.GetDisplayUnits(_mercuryVariable.VariableDisplay.Id);
+        public string FlowRateUnits => _unitsService.GetDisplayUnits(_flowRateVariable.VariableDisplay.Id);
 
         public string TemperatureReading
         {
